@@ -260,9 +260,8 @@ namespace MelbeLio.Net.CodeProject
             {
                 //set a flag to check if this changed
                 bool changed = false;
-                // With a NaN value, != is always true, so an unparsed rating counts as a change on
-                // every update.
-                if (value != rating)
+                // Equals holds NaN equal to NaN, so an unparsed rating is no change.
+                if (!value.Equals(rating))
                 {
                     changed = true;
                 }
@@ -308,8 +307,8 @@ namespace MelbeLio.Net.CodeProject
             {
                 //set a flag to check if this changed
                 bool changed = false;
-                // Same as Rating: a NaN popularity raises PopularityChanged on every update.
-                if (value != popularity)
+                // Same as Rating: a NaN popularity is no change.
+                if (!value.Equals(popularity))
                 {
                     changed = true;
                 }

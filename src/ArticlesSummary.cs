@@ -114,10 +114,11 @@ namespace MelbeLio.Net.CodeProject
                 else if (!value && AutoUpdate)
                 {
                     // The thread may be blocked in Sleep or in a web request when it is stopped.
-                    // Exceptions from Abort are ignored so the field is always cleared afterwards.
-                    try { updateThread.Abort(); }
-                    catch (Exception) { }
+                    // The field is cleared before the interrupt wakes it, so the loop sees
+                    // AutoUpdate false and ends without another update.
+                    Thread thread = updateThread;
                     updateThread = null;
+                    thread.Interrupt();
                 }
             }
         }

@@ -359,9 +359,9 @@ namespace MelbeLio.Net.CodeProject
                         {
                             try
                             {
-                                // The count is the part before " - ". For "1,024 - 3,500",
-                                // int.Parse fails on "1,024" and the value is left unchanged.
-                                NumberMessagesPosted = int.Parse(split[0]);
+                                // The count is the part before " - ", with its thousands separators
+                                // removed, so "1,024 - 3,500" gives 1024.
+                                NumberMessagesPosted = int.Parse(split[0].Replace(",", ""));
                             }
                             catch (Exception) { }
                         }
@@ -380,7 +380,7 @@ namespace MelbeLio.Net.CodeProject
                             {
                                 // The same " - " split as for messages. A value that fails to
                                 // parse keeps the previous count.
-                                NumberArticlesPosted = int.Parse(split[0]);
+                                NumberArticlesPosted = int.Parse(split[0].Replace(",", ""));
                             }
                             catch (Exception) { }
                         }
