@@ -120,15 +120,16 @@ namespace CodeProjectSite
         private String Render(Uri url)
         {
             NameValueCollection query = HttpUtility.ParseQueryString(url.Query);
-            Dictionary<String, Member> members = JsonSerializer.Deserialize<Dictionary<String, Member>>(File.ReadAllText(dataPath), Options);
-            String id;
+            String key; // the query parameter that names the member on this page
             switch (url.AbsolutePath)
             {
-                case "/script/Membership/Profiles.aspx": id = query["mid"]; break;
-                case "/script/Forums/LatestComments.aspx": id = query["fmid"]; break;
-                case "/script/Articles/MemberArticles.aspx": id = query["amid"]; break;
+                case "/script/Membership/Profiles.aspx": key = "mid"; break;
+                case "/script/Forums/LatestComments.aspx": key = "fmid"; break;
+                case "/script/Articles/MemberArticles.aspx": key = "amid"; break;
                 default: return null;
             }
+            String id = query[key];
+            Dictionary<String, Member> members = JsonSerializer.Deserialize<Dictionary<String, Member>>(File.ReadAllText(dataPath), Options);
 
             StringBuilder html = new StringBuilder("<html>\n<body>\n");
             Member member;
@@ -136,11 +137,11 @@ namespace CodeProjectSite
             {
                 html.AppendLine("<p>No member has that ID.</p>");
             }
-            else if (query["mid"] != null)
+            else if (key == "mid")
             {
                 Profile(html, id, member);
             }
-            else if (query["fmid"] != null)
+            else if (key == "fmid")
             {
                 Comments(html, id, member, int.Parse(query["pgnumpager"] ?? "1"));
             }
