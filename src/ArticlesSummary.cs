@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Net;
 using System.IO;
+using System.Globalization;
 
 namespace MelbeLio.Net.CodeProject
 {
@@ -109,6 +110,8 @@ namespace MelbeLio.Net.CodeProject
                     // Setting UpdateInterval while the thread runs takes effect from the next
                     // sleep.
                     updateThread.Name = "Code Project Articles Summary Update Thread";
+                    // A background thread, so that it does not keep the process alive on exit.
+                    updateThread.IsBackground = true;
                     updateThread.Start();
                 }
                 else if (!value && AutoUpdate)
@@ -134,10 +137,14 @@ namespace MelbeLio.Net.CodeProject
             {
                 //build a list of articles
                 List<Article> list = new List<Article>();
-                Dictionary<string, Article>.Enumerator enumerator = articles.GetEnumerator();
-                while (enumerator.MoveNext())
+                // Locked, as the auto-update thread may add an article meanwhile.
+                lock (articles)
                 {
-                    list.Add(enumerator.Current.Value);
+                    Dictionary<string, Article>.Enumerator enumerator = articles.GetEnumerator();
+                    while (enumerator.MoveNext())
+                    {
+                        list.Add(enumerator.Current.Value);
+                    }
                 }
 
                 return list;
@@ -165,17 +172,17 @@ namespace MelbeLio.Net.CodeProject
             try
             {
                 //build a web client object to use to fetch the data
-                WebClient client = new WebClient();
+                using WebClient client = new WebClient();
                 if (proxy != null)
                 {
                     client.Proxy = proxy;
                 }
 
                 //open a stream the to article page
-                Stream stream = client.OpenRead("http://www.codeproject.com/script/Articles/MemberArticles.aspx?amid=" + UserID);
+                using Stream stream = client.OpenRead("http://www.codeproject.com/script/Articles/MemberArticles.aspx?amid=" + UserID);
                 // The page is read line by line, so the parsing relies on each marker sitting on
                 // its own line of the HTML.
-                StreamReader reader = new StreamReader(stream);
+                using StreamReader reader = new StreamReader(stream);
                 while (!reader.EndOfStream)
                 {
                     //read the next line
@@ -276,8 +283,9 @@ namespace MelbeLio.Net.CodeProject
                 {
                     try
                     {
-                        // Only the value before " / 5" is kept, so "Rating: 4.5 / 5" becomes 4.5.
-                        rating = double.Parse(data[i].Replace("Rating: ", "").Replace("&nbsp;", "").Replace(" / 5", ""));
+                        // Only the value before " / 5" is kept, so "Rating: 4.5 / 5" becomes 4.5,
+                        // whatever the current culture's decimal separator.
+                        rating = double.Parse(data[i].Replace("Rating: ", "").Replace("&nbsp;", "").Replace(" / 5", ""), CultureInfo.InvariantCulture);
                     }
                     catch (Exception) { }
                 }
@@ -295,7 +303,7 @@ namespace MelbeLio.Net.CodeProject
                 {
                     try
                     {
-                        popularity = double.Parse(data[i].Replace("Popularity: ", "").Replace("&nbsp;", ""));
+                        popularity = double.Parse(data[i].Replace("Popularity: ", "").Replace("&nbsp;", ""), CultureInfo.InvariantCulture);
                     }
                     catch (Exception) { }
                 }
@@ -305,7 +313,10 @@ namespace MelbeLio.Net.CodeProject
             if (!articles.ContainsKey(title))
             {
                 //add a new article
-                articles.Add(title, new Article());
+                lock (articles)
+                {
+                    articles.Add(title, new Article());
+                }
                 //see if the callback has a handler
                 if (ArticleAdded != null)
                 {

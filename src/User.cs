@@ -219,12 +219,12 @@ namespace MelbeLio.Net.CodeProject
             try
             {
                 //build a web client object to use
-                WebClient client = new WebClient();
+                using WebClient client = new WebClient();
                 //open a connection to the comments page
-                Stream stream = client.OpenRead("http://www.codeproject.com/script/Forums/LatestComments.aspx?fmid=" + userID + "&pgnumpager=" + index);
+                using Stream stream = client.OpenRead("http://www.codeproject.com/script/Forums/LatestComments.aspx?fmid=" + userID + "&pgnumpager=" + index);
                 // One request is made per page, and the method calls itself until a page has no
                 // "Next</a>" link, so the recursion depth equals the page count.
-                StreamReader reader = new StreamReader(stream);
+                using StreamReader reader = new StreamReader(stream);
                 //flag to determin if we have a next page
                 bool moreEntries = false;
                 while (!reader.EndOfStream)
@@ -278,6 +278,8 @@ namespace MelbeLio.Net.CodeProject
                         }
                     }
                 }
+                // This page's connection is closed before the next page is fetched.
+                reader.Close();
                 //see if we have more entries
                 if (moreEntries)
                 {
@@ -298,12 +300,12 @@ namespace MelbeLio.Net.CodeProject
             try
             {
                 //build a web client object to use
-                WebClient client = new WebClient();
+                using WebClient client = new WebClient();
                 //open a connection to the member page
-                Stream stream = client.OpenRead("http://www.codeproject.com/script/Membership/Profiles.aspx?mid=" + userID);
+                using Stream stream = client.OpenRead("http://www.codeproject.com/script/Membership/Profiles.aspx?mid=" + userID);
                 // Each marker is compared with the whole trimmed line, so the markup must match
                 // exactly, including the double space in some cell tags.
-                StreamReader reader = new StreamReader(stream);
+                using StreamReader reader = new StreamReader(stream);
                 while (!reader.EndOfStream)
                 {
                     //read the next line

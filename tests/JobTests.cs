@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -50,6 +52,8 @@ namespace MelbeLio.Net.CodeProject.Tests
             ArticlesSummary summary = new ArticlesSummary(Id);
             List<Article> added = new List<Article>();
             summary.ArticleAdded += (sender, article) => added.Add(article);
+            // The site writes "4.5" whatever the reader's culture; this one has a decimal comma.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
             Assert.True(summary.update(site.Proxy));
             Assert.True(summary.update(site.Proxy));
@@ -106,6 +110,8 @@ namespace MelbeLio.Net.CodeProject.Tests
             summary.AutoUpdate = true;
             site.Write(Data(new[] { Article("Alpha", 100, 4.5), Article("Beta", 45, null) }));
             Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref added) == 2, 10000));
+            // A foreground thread would keep the process alive after Main returns.
+            Assert.True(((Thread)typeof(ArticlesSummary).GetField("updateThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(summary)).IsBackground);
 
             summary.AutoUpdate = false;
             site.Write(Data(new[] { Article("Alpha", 100, 4.5), Article("Beta", 45, null), Article("Gamma", 1, null) }));
