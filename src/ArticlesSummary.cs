@@ -156,7 +156,7 @@ namespace MelbeLio.Net.CodeProject
         /// </summary>
         public void update()
         {
-            // Always uses no proxy, and the success result is discarded.
+            // Uses the runtime's default proxy, and the success result is discarded.
             update(null);
         }
 
@@ -221,7 +221,7 @@ namespace MelbeLio.Net.CodeProject
         }
 
         /// <summary>
-        /// Parses an article from a list of text frog from the article summary page 
+        /// Parses an article from a list of text lines from the article summary page 
         /// and creates a new article object for it
         /// </summary>
         /// <param name="data">A list of strings representing one article block</param>
@@ -232,7 +232,7 @@ namespace MelbeLio.Net.CodeProject
             //the 5th block is the title, split the 4th block at the "
             String title = blocks[4];
             // The title comes from the text after the opening anchor tag. The link comes from the
-            // fourth quote-delimited piece, which is the first quoted attribute value inside that
+            // fourth quote-delimited piece, which is the second quoted attribute value inside that
             // tag.
             blocks = blocks[3].Split('"');
             //get the 4th block and that is the link
