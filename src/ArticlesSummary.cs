@@ -140,10 +140,9 @@ namespace MelbeLio.Net.CodeProject
                 // Locked, as the auto-update thread may add an article meanwhile.
                 lock (articles)
                 {
-                    Dictionary<string, Article>.Enumerator enumerator = articles.GetEnumerator();
-                    while (enumerator.MoveNext())
+                    foreach (Article article in articles.Values)
                     {
-                        list.Add(enumerator.Current.Value);
+                        list.Add(article);
                     }
                 }
 
